@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using DevExpress.XtraSpreadsheet.Model;
 using System.Net.Mail;
 using DevExpress.Xpo.DB;
 using System.Data.SqlClient;
