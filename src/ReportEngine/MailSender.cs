@@ -15,6 +15,7 @@ namespace ReportEngine
         {
             smtpClient = CreateSMTPClientFromConfigValues();
             displayNameFrom = "IPOS Reports";
+            defaultSender = Properties.Settings.Default.SMTPFromAddress;
         }
 
         public MailSender(SmtpClient smtpClient, string displayNameFrom, string defaultSender)
