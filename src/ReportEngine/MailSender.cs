@@ -37,7 +37,8 @@ namespace ReportEngine
                 string[] r = recipients.Split(';');
                 foreach (string recipient in r)
                 {
-                    message.To.Add(recipient);
+                    if (!string.IsNullOrWhiteSpace(recipient))
+                        message.To.Add(recipient);
                 }
 
                 message.Subject = subject;

@@ -14,6 +14,6 @@ INSERT INTO "Reports" VALUES (1, 'Sales', 'SalesReport', '{2}_{0:yyyyMMdd}_{1:yy
 INSERT INTO "ReportSubscriptions" VALUES
     (1, '1', 1, 'Store', NULL, NULL, '{dir}/1', false, 1, 1), (2, '1', 2, NULL, NULL, NULL, '{dir}/1', false, 0, 1),
     (3, '2', 1, NULL, NULL, NULL, '{dir}/none', false, 0, 1), (4, '2', 3, NULL, NULL, NULL, '{dir}/1', false, 0, 1), (5, '2', 4, NULL, NULL, NULL, '{dir}/1', false, 0, 1),
-    (6, '3', 1, 'Store', 'Store', NULL, NULL, true, 0, 1), (7, '3', 1, 'Company', 'Company', 'boss@test', '{dir}/3', false, 0, 1),
+    (6, '3', 1, 'Store', 'Store', NULL, NULL, true, 0, 1), (7, '3', 1, 'Company', 'Company', 'boss@test; ', '{dir}/3', false, 0, 1),
     (8, '3', 2, NULL, NULL, 'boss@test', NULL, false, 0, 1), (9, '4', 2, NULL, NULL, NULL, '{dir}/4', false, 0, 1);
 INSERT INTO "ReportSubscriptionsParameters" VALUES (1, 1, 1, '1'), (2, 1, 2, '2026-01-01'), (3, 1, 3, '2026-01-31');
