@@ -66,14 +66,14 @@ namespace ReportEngine
 
         private SmtpClient CreateSMTPClientFromConfigValues()
         {
-            string SMTPServer = Properties.Settings.Default.SMTPServer;
+            string smtpServer = Properties.Settings.Default.SMTPServer;
             int port = Properties.Settings.Default.SMTPPort;
             string username = Properties.Settings.Default.SMTPUserName;
             string password = Properties.Settings.Default.SMTPPassword;
             string fromAddress = Properties.Settings.Default.SMTPFromAddress;
             bool enableSSL = Properties.Settings.Default.SMTPEnableSSL;
 
-            SmtpClient smtpClient = new SmtpClient(SMTPServer, port);
+            SmtpClient smtpClient = new SmtpClient(smtpServer, port);
             if (!string.IsNullOrEmpty(username))
                 smtpClient.Credentials = new NetworkCredential(username, password);
             smtpClient.EnableSsl = enableSSL;

@@ -19,8 +19,8 @@ namespace ReportEngine
 
             if (args.Length == 1)
             {
-                ReportEngine ReportEngine = new ReportEngine(Properties.Settings.Default.HQRConnectionString);
-                ReportEngine.Start(args[0]);
+                ReportEngine reportEngine = new ReportEngine(Properties.Settings.Default.HQRConnectionString);
+                reportEngine.Start(args[0]);
             }
             else if (args.Length == 2 && args[0] == "SMTPTEST")
             {

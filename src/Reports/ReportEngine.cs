@@ -326,10 +326,10 @@ namespace ReportEngine
         private XPDataView CreateDataView(SelectedData data)
         {
             XPDataView dataView = new XPDataView();
-            foreach (SelectStatementResultRow var in data.ResultSet[0].Rows)
+            foreach (SelectStatementResultRow column in data.ResultSet[0].Rows)
             {
-                dataView.AddProperty((string)((object[])var.Values)[0], DBColumn.GetType(
-                        (DBColumnType)Enum.Parse(typeof(DBColumnType), (string)((object[])var.Values)[2])
+                dataView.AddProperty((string)column.Values[0], DBColumn.GetType(
+                        (DBColumnType)Enum.Parse(typeof(DBColumnType), (string)column.Values[2])
                         ));
             }
 
