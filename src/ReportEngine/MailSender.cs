@@ -34,8 +34,7 @@ namespace ReportEngine
             MailMessage message = new MailMessage();
             try
             {
-                string[] r = recipients.Split(';');
-                foreach (string recipient in r)
+                foreach (string recipient in recipients.Split(';'))
                 {
                     if (!string.IsNullOrWhiteSpace(recipient))
                         message.To.Add(recipient);
@@ -70,7 +69,6 @@ namespace ReportEngine
             int port = Properties.Settings.Default.SMTPPort;
             string username = Properties.Settings.Default.SMTPUserName;
             string password = Properties.Settings.Default.SMTPPassword;
-            string fromAddress = Properties.Settings.Default.SMTPFromAddress;
             bool enableSSL = Properties.Settings.Default.SMTPEnableSSL;
 
             SmtpClient smtpClient = new SmtpClient(smtpServer, port);

@@ -156,8 +156,6 @@ namespace ReportEngine
 
             SelectedData result = session.ExecuteQueryWithMetadata(string.Format("EXEC {0} @ReportSubscriptionId={1}", report.StoreProcedure, this.subscription.ReportSubscriptionId));
             this.dataView = CreateDataView(result);
-            SelectStatementResultRow[] columns = result.ResultSet[0].Rows;
-            SelectStatementResultRow[] rows = result.ResultSet[1].Rows;
             List<string> groupFilters = GetGroupFilters();
 
             foreach (string groupFilter in groupFilters)
@@ -276,8 +274,6 @@ namespace ReportEngine
 
         private void SendReportToEmail(string address)
         {
-            string recipients = address;
-
             string subject = string.Format("{0} {1}", subscription.ReportId.Name, DateTime.Now.ToString("yyyyMMdd"));
 
             string emailBody;
@@ -296,7 +292,7 @@ namespace ReportEngine
             }
             else throw new Exception("When AttachReportToEmail = false the URL must be set!");
 
-            mailSender.SendEmail(recipients, subject, emailBody, attachmentsList);
+            mailSender.SendEmail(address, subject, emailBody, attachmentsList);
         }
 
         private void WriteReportToDisk()
